@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.IO;
@@ -426,6 +427,7 @@ namespace CoilWoundDiagrams
 
         public void RefreshViewModel()
         {
+            mapp_DataChecked();
         }
 
         #region "Disposal functions"
@@ -451,13 +453,12 @@ namespace CoilWoundDiagrams
         
         public List<Stream> GetShellSideStreams()
         {
-            return null;
+            return Exchanger.BundleList.Take(Exchanger.NumberOfBundles).SelectMany(b => b.ShellSideStreams).ToList();
         }
 
         public List<Stream> GetTubeSideStreams()
         {
-            return null;
-
+            return Exchanger.BundleList.Take(Exchanger.NumberOfBundles).SelectMany(b => b.TubeSideStreams).ToList();
         }
 		
 		

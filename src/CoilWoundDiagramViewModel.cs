@@ -433,15 +433,16 @@ namespace CoilWoundDiagrams
 
         public void RefreshViewModel()
         {
+            mapp_DataChecked();
         }
         public List<Stream> GetShellSideStreams()
         {
-            return null;
+            return Exchanger.BundleList.Take(Exchanger.NumberOfBundles).SelectMany(b => b.ShellSideStreams).ToList();
         }
 
         public List<Stream> GetTubeSideStreams()
         {
-            return null;
+            return Exchanger.BundleList.Take(Exchanger.NumberOfBundles).SelectMany(b => b.TubeSideStreams).ToList();
         }
 
         public void Dispose()
