@@ -756,9 +756,10 @@ namespace CoilWoundDiagrams
                 CollapseBottomBundle();
             }
             // A false result means no shell diameter is usable as a scale, so nothing can be drawn
-            // in proportion.
+            // in proportion: the queued drawing then draws an empty exchanger, as for zero bundles.
             if (!UpdateBundleDimensions())
             {
+                this.Exchanger = new Exchanger { NumberOfBundles = 0 };
                 CollapseTopBundle();
                 CollapseMiddleBundle();
                 CollapseBottomBundle();
@@ -775,6 +776,7 @@ namespace CoilWoundDiagrams
             // The view model gets the application object; this control's own app field is not set
             // here.
             DataContext = new CoilWoundDiagramViewModel(Iapp);
+            SetBinding(MyExchangerProperty, "MyExchanger");
         }
 
         private void app_DataChecked()
@@ -797,8 +799,8 @@ namespace CoilWoundDiagrams
         /// <summary>
         /// Converts the exchanger's real dimensions to pixels by dividing by the largest shell
         /// diameter among the bundles in use and multiplying by 120. Shells 2000, 2500 and 3000
-        /// become 80, 100 and 120 pixels wide. Returns false when that largest diameter is 0,
-        /// before any field is changed.
+        /// become 80, 100 and 120 pixels wide. Returns false when that largest diameter is 0;
+        /// the label strings are copied before that check, the scaled sizes stay as they were.
         /// </summary>
         bool UpdateBundleDimensions()
         {

@@ -436,6 +436,10 @@ namespace CoilWoundDiagrams
             this.middleRectangle.Width = this.bundleTwoDiameter;
             this.bottomRectangle.Width = this.bundleThreeDiameter;
 
+            this.topRectangle.Height = this.bundleOneHeight;
+            this.middleRectangle.Height = this.bundleTwoHeight;
+            this.bottomRectangle.Height = this.bundleThreeHeight;
+
             this.topBundle.Width = this.shellOneDiameter;
             this.middleBundle.Width = this.shellTwoDiameter;
             this.bottomBundle.Width = this.shellThreeDiameter;
@@ -649,6 +653,7 @@ namespace CoilWoundDiagrams
             CoilWoundDiagramViewModel diagram = new CoilWoundDiagramViewModel(Iapp);
 
             this.DataContext = diagram;
+            this.SetBinding(MyExchangerProperty, "MyExchanger");
         }
 
         /// <summary>
@@ -975,7 +980,7 @@ namespace CoilWoundDiagrams
         {
             // Only the relative order of the three diameters matters. Each bundle is given the
             // small, medium or large preset, and the real values are never drawn to scale.
-            // Orderings that match no branch leave the sizes from the previous pass in place.
+            // Every ordering of the three diameters has its branch.
             if (this.Exchanger.NumberOfBundles == 3)
             {
                 // When bundles are strictly decreasing, the presets run large, medium, small from
@@ -1200,16 +1205,35 @@ namespace CoilWoundDiagrams
                     this.shellOneDiameter = this.smallShellDiameter;
                     this.mandrelOneDiameter = this.smallMandrelDiameter;
 
-                    this.bundleTwoHeight = this.mediumBundleHeight;
-                    this.bundleTwoDiameter = this.mediumBundleDiameter;
-                    this.shellTwoDiameter = this.mediumShellDiameter;
-                    this.mandrelTwoDiameter = this.mediumMandrelDiameter;
-                    this.mandrelThreeDiameter = this.mediumMandrelDiameter;
+                    this.bundleTwoHeight = this.largeBundleHeight;
+                    this.bundleTwoDiameter = this.largeBundleDiameter;
+                    this.shellTwoDiameter = this.largeShellDiameter;
+                    this.mandrelTwoDiameter = this.largeMandrelDiameter;
+                    this.mandrelThreeDiameter = this.largeMandrelDiameter;
 
-                    this.bundleThreeHeight = this.largeBundleHeight;
-                    this.bundleThreeDiameter = this.largeBundleDiameter;
-                    this.shellThreeDiameter = this.largeShellDiameter;
-                    this.mandrelFourDiameter = this.largeMandrelDiameter;
+                    this.bundleThreeHeight = this.mediumBundleHeight;
+                    this.bundleThreeDiameter = this.mediumBundleDiameter;
+                    this.shellThreeDiameter = this.mediumShellDiameter;
+                    this.mandrelFourDiameter = this.mediumMandrelDiameter;
+                }
+                else if (this.Exchanger.bundleOne.BundleDiameter == this.Exchanger.bundleThree.BundleDiameter
+                    && this.Exchanger.bundleTwo.BundleDiameter > this.Exchanger.bundleThree.BundleDiameter)
+                {
+                    this.bundleOneHeight = this.mediumBundleHeight;
+                    this.bundleOneDiameter = this.mediumBundleDiameter;
+                    this.shellOneDiameter = this.mediumShellDiameter;
+                    this.mandrelOneDiameter = this.mediumMandrelDiameter;
+
+                    this.bundleTwoHeight = this.largeBundleHeight;
+                    this.bundleTwoDiameter = this.largeBundleDiameter;
+                    this.shellTwoDiameter = this.largeShellDiameter;
+                    this.mandrelTwoDiameter = this.largeMandrelDiameter;
+                    this.mandrelThreeDiameter = this.largeMandrelDiameter;
+
+                    this.bundleThreeHeight = this.mediumBundleHeight;
+                    this.bundleThreeDiameter = this.mediumBundleDiameter;
+                    this.shellThreeDiameter = this.mediumShellDiameter;
+                    this.mandrelFourDiameter = this.mediumMandrelDiameter;
                 }
             }
             else if (this.Exchanger.NumberOfBundles == 2)
