@@ -40,5 +40,31 @@ namespace CoilWoundDiagrams.Tests
             Assert.Equal(new[] { "In 1" }, Entries(vm.MyExchanger.BundleList[0].ShellSideStreams));
             Assert.Equal(new[] { "Out 1", "Out 4" }, Entries(vm.MyExchanger.BundleList[2].ShellSideStreams));
         }
+
+        [Fact]
+        public void ReloadsLabelsInTheNewUnitOnUnitUpdated()
+        {
+            var app = ThreeBundles();
+            var vm = new CoilWoundDiagramResultsViewModel(app);
+
+            SetSizes(app.SetResultArray, "BundleDiameter", "BundleHeight", "mm", 1000);
+            app.RaiseUnitUpdated(2);
+
+            Assert.Equal("2800 mm", vm.MyExchanger.bundleTwo.bundleDiameterStr);
+            Assert.Equal(2.8, vm.MyExchanger.bundleTwo.BundleDiameter);
+        }
+
+        [Fact]
+        public void EmptiesTheExchangerPastTheBundleLimit()
+        {
+            var app = ThreeBundles();
+            var vm = new CoilWoundDiagramResultsViewModel(app);
+
+            app.SetScalar("MCHE_NumShells", "4");
+            app.RaiseRunFinished();
+
+            Assert.Equal(0, vm.MyExchanger.NumberOfBundles);
+            Assert.All(vm.MyExchanger.BundleList, b => Assert.Empty(b.ShellSideStreams));
+        }
     }
 }
