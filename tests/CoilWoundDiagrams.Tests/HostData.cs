@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using ATVInterfacesVB;
@@ -17,24 +18,22 @@ namespace CoilWoundDiagrams.Tests
         public static StandInATVApp ThreeBundles()
         {
             var app = new StandInATVApp();
-            app.SetScalar("Exch_NumStreams", "4");
-            app.SetScalar("MCHE_NumShells", "3");
-            app.SetArray("OccupancyBundle1", "", 1, "1", "1", "0", "0");
-            app.SetArray("OccupancyBundle2", "", 1, "1", "1", "1", "1");
-            app.SetArray("OccupancyBundle3", "", 1, "1", "0", "0", "1");
-            app.SetArray("StrSpec_FlowDirection", "", 1, "2", "1", "2", "1");
-            app.SetArray("StrSpec_Shellside", "", 1, "1", "2", "2", "1");
+            SetStreams(app.SetScalar, app.SetArray, "StrSpec_FlowDirection", "StrSpec_Shellside");
             SetSizes(app.SetArray, "BundleOD", "BundleHeightEst", "m", 1);
-
-            app.SetResultScalar("Exch_NumStreams", "4");
-            app.SetResultScalar("MCHE_NumShells", "3");
-            app.SetResultArray("OccupancyBundle1", "", 1, "1", "1", "0", "0");
-            app.SetResultArray("OccupancyBundle2", "", 1, "1", "1", "1", "1");
-            app.SetResultArray("OccupancyBundle3", "", 1, "1", "0", "0", "1");
-            app.SetResultArray("Strm_FlowDirection", "", 1, "2", "1", "2", "1");
-            app.SetResultArray("StrSpec_Side", "", 1, "1", "2", "2", "1");
+            SetStreams(app.SetResultScalar, app.SetResultArray, "Strm_FlowDirection", "StrSpec_Side");
             SetSizes(app.SetResultArray, "BundleDiameter", "BundleHeight", "m", 1);
             return app;
+        }
+
+        static void SetStreams(Action<string, string> setScalar, ArraySetter set, string flowName, string sideName)
+        {
+            setScalar("Exch_NumStreams", "4");
+            setScalar("MCHE_NumShells", "3");
+            set("OccupancyBundle1", "", 1, "1", "1", "0", "0");
+            set("OccupancyBundle2", "", 1, "1", "1", "1", "1");
+            set("OccupancyBundle3", "", 1, "1", "0", "0", "1");
+            set(flowName, "", 1, "2", "1", "2", "1");
+            set(sideName, "", 1, "1", "2", "2", "1");
         }
 
         public delegate void ArraySetter(string name, string uom, double factor, params string[] siValues);
