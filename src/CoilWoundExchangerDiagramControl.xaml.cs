@@ -629,7 +629,7 @@ namespace CoilWoundDiagrams
                 double X2 = canvasWidth / 2 + 15;
                 // The heights are measured between the mandrel gaps, so the span equals the scaled
                 // bundle height.
-                double Y1 = 0 + zeroMandrelDelH.Height + 1;
+                double Y1 = 0 + zeroMandrelDelH.Height;
                 double Y2 = bundMaxHeight - firstMandrelDelH.Height;
                 canvasheight = bundMaxHeight;
                 AddBoldText(BundleOneCanvas, bundleoneheightstring, X2, (Y1+ Y2)/2, DiagramTextRotate.Ninety, 12);

@@ -1296,7 +1296,7 @@ namespace CoilWoundDiagrams
             // again on top of the entries from the last call.
             Exchanger.ClearBundles();
 
-            int numberOfBundles = 0;
+            int numberOfBundles = System.Convert.ToInt32(app.GetScalar("MCHE_NumShells", 0).szValue);
 
             // Streams are numbered from 1 to numStreams, and each one is processed on its own.
             numStreams = System.Convert.ToInt32(app.GetScalar("Exch_NumStreams", 0).szValue);
