@@ -33,14 +33,14 @@ namespace CoilWoundDiagrams
             // MyExchanger raises PropertyChanged so bindings re-read. This runs even when the
             // check fails.
             MyExchanger = new Exchanger(Exchanger);
-            app.RunFinished += mapp_DataChecked;
+            app.RunFinished += app_RunFinished;
             app.UnitUpdated += new ATVInterfacesVB.IATVApp.UnitUpdatedEventHandler(app_UnitUpdated);
 
 
             
 		}
 
-        void mapp_DataChecked()
+        void app_RunFinished()
         {
             if (CheckStreamsAndBundles())
             {
@@ -57,9 +57,9 @@ namespace CoilWoundDiagrams
         /// The unit code is not used. Everything is re-read because the display strings carry the
         /// unit text of the current units.
         /// </summary>
-        void app_UnitUpdated(short UnitString)
+        void app_UnitUpdated(short unitCode)
         {
-            mapp_DataChecked();
+            app_RunFinished();
 
         }
 
@@ -427,7 +427,7 @@ namespace CoilWoundDiagrams
 
         public void RefreshViewModel()
         {
-            mapp_DataChecked();
+            app_RunFinished();
         }
 
         #region "Disposal functions"
@@ -442,7 +442,7 @@ namespace CoilWoundDiagrams
             // Removing a newly created delegate works because delegates compare equal by target
             // and method, so this detaches the handler added in the constructor.
             app.UnitUpdated -= new ATVInterfacesVB.IATVApp.UnitUpdatedEventHandler(app_UnitUpdated);
-            app.RunFinished -= mapp_DataChecked;
+            app.RunFinished -= app_RunFinished;
             // Clearing app makes a second Dispose return early without touching the events.
             app = null;
         }

@@ -29,14 +29,14 @@ namespace CoilWoundDiagrams
             MyExchanger = new Exchanger(this.Exchanger);
 
             // wire up IATVApp events
-            this.app.DataChecked += new IATVApp.DataCheckedEventHandler(mapp_DataChecked);
+            this.app.DataChecked += new IATVApp.DataCheckedEventHandler(app_DataChecked);
             // These subscriptions keep this object reachable from the app until Dispose removes
             // them.
             this.app.UnitUpdated += new IATVApp.UnitUpdatedEventHandler(app_UnitUpdated);
         }
 
         // This one gets called when data in IATV has changed.
-        void mapp_DataChecked()
+        void app_DataChecked()
         {
             if (CheckStreamsAndBundles() == false)
             {
@@ -54,11 +54,11 @@ namespace CoilWoundDiagrams
         }
 
         // This one gets called when units changed.
-        void app_UnitUpdated(short UnitString)
+        void app_UnitUpdated(short unitCode)
         {
             // The unit code is ignored. Every label is rebuilt from the current Uom, so a full
             // reload picks up the new units.
-            mapp_DataChecked();
+            app_DataChecked();
         }
 
         /// <summary>
@@ -73,62 +73,62 @@ namespace CoilWoundDiagrams
 
             if (Exchanger.NumberOfBundles == 3)
             {
-                double x = 0;
-                double xx = 0;
-                double xxx = 0;
+                double shellOne = 0;
+                double shellTwo = 0;
+                double shellThree = 0;
                 // The first pass reads pure SI values into the numeric fields. The second pass,
                 // below, rereads the same locals in display units for the labels.
-                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValuesPureSI(1), ref x);
-                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValuesPureSI(2), ref xx);
-                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValuesPureSI(3), ref xxx);
-                Exchanger.bundleOne.ShellDiameter = x;
-                Exchanger.bundleTwo.ShellDiameter = xx;
-                Exchanger.bundleThree.ShellDiameter = xxx;
-                // Doubles are copied on assignment, so reusing x here does not change
+                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValuesPureSI(1), ref shellOne);
+                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValuesPureSI(2), ref shellTwo);
+                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValuesPureSI(3), ref shellThree);
+                Exchanger.bundleOne.ShellDiameter = shellOne;
+                Exchanger.bundleTwo.ShellDiameter = shellTwo;
+                Exchanger.bundleThree.ShellDiameter = shellThree;
+                // Doubles are copied on assignment, so reusing shellOne here does not change
                 // ShellDiameter, which already holds the SI value.
-                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValues(1), ref x);
-                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValues(2), ref xx);
-                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValues(3), ref xxx);
-                if (x > 0)
+                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValues(1), ref shellOne);
+                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValues(2), ref shellTwo);
+                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValues(3), ref shellThree);
+                if (shellOne > 0)
                 {
                     // "{0:0.##} " keeps at most two decimals and uses the current culture's
                     // separator. For example, 1.2345 with unit mm gives "1.23 mm". A display value
                     // that is not positive leaves the label as it was.
-                    Exchanger.bundleOne.shellDiameterStr = string.Format("{0:0.##} ", x) + this.app.GetArray("ShellDiameterInt", false).Uom;
+                    Exchanger.bundleOne.shellDiameterStr = string.Format("{0:0.##} ", shellOne) + this.app.GetArray("ShellDiameterInt", false).Uom;
                 }
-                if (xx > 0)
+                if (shellTwo > 0)
                 {
-                    Exchanger.bundleTwo.shellDiameterStr = string.Format("{0:0.##} ", xx) + this.app.GetArray("ShellDiameterInt", false).Uom;
+                    Exchanger.bundleTwo.shellDiameterStr = string.Format("{0:0.##} ", shellTwo) + this.app.GetArray("ShellDiameterInt", false).Uom;
                 }
-                if (xxx > 0)
+                if (shellThree > 0)
                 {
-                    Exchanger.bundleThree.shellDiameterStr = string.Format("{0:0.##} ", xxx) + this.app.GetArray("ShellDiameterInt", false).Uom;
+                    Exchanger.bundleThree.shellDiameterStr = string.Format("{0:0.##} ", shellThree) + this.app.GetArray("ShellDiameterInt", false).Uom;
                 }
 
 
-                double odSI = 0;
-                double odUS = 0;
-                double oddSI = 0;
-                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValuesPureSI(1), ref odSI);
-                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValuesPureSI(2), ref odUS);
-                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValuesPureSI(3), ref oddSI);
-                Exchanger.bundleOne.BundleDiameter = odSI;
-                Exchanger.bundleTwo.BundleDiameter = odUS;
-                Exchanger.bundleThree.BundleDiameter = oddSI;
-                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValues(1), ref odSI);
-                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValues(2), ref odUS);
-                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValues(3), ref oddSI);
-                if (odSI > 0)
+                double odOne = 0;
+                double odTwo = 0;
+                double odThree = 0;
+                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValuesPureSI(1), ref odOne);
+                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValuesPureSI(2), ref odTwo);
+                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValuesPureSI(3), ref odThree);
+                Exchanger.bundleOne.BundleDiameter = odOne;
+                Exchanger.bundleTwo.BundleDiameter = odTwo;
+                Exchanger.bundleThree.BundleDiameter = odThree;
+                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValues(1), ref odOne);
+                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValues(2), ref odTwo);
+                CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValues(3), ref odThree);
+                if (odOne > 0)
                 {
-                    Exchanger.bundleOne.bundleDiameterStr = string.Format("{0:0.##} ", odSI) + this.app.GetArray("BundleOD", false).Uom;
+                    Exchanger.bundleOne.bundleDiameterStr = string.Format("{0:0.##} ", odOne) + this.app.GetArray("BundleOD", false).Uom;
                 }
-                if (odUS > 0)
+                if (odTwo > 0)
                 {
-                    Exchanger.bundleTwo.bundleDiameterStr = string.Format("{0:0.##} ", odUS) + this.app.GetArray("BundleOD", false).Uom;
+                    Exchanger.bundleTwo.bundleDiameterStr = string.Format("{0:0.##} ", odTwo) + this.app.GetArray("BundleOD", false).Uom;
                 }
-                if (oddSI > 0)
+                if (odThree > 0)
                 {
-                    Exchanger.bundleThree.bundleDiameterStr = string.Format("{0:0.##} ", oddSI) + this.app.GetArray("BundleOD", false).Uom;
+                    Exchanger.bundleThree.bundleDiameterStr = string.Format("{0:0.##} ", odThree) + this.app.GetArray("BundleOD", false).Uom;
                 }
 
                 double heightOne = 0;
@@ -171,39 +171,39 @@ namespace CoilWoundDiagrams
             {
                 if (Exchanger.NumberOfBundles == 2)
                 {
-                    double x = 0;
-                    double xx = 0;
-                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValuesPureSI(1), ref x);
-                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValuesPureSI(2), ref xx);
-                    Exchanger.bundleOne.ShellDiameter = x;
-                    Exchanger.bundleTwo.ShellDiameter = xx;
-                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValues(1), ref x);
-                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValues(2), ref xx);
-                    if (x > 0)
+                    double shellOne = 0;
+                    double shellTwo = 0;
+                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValuesPureSI(1), ref shellOne);
+                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValuesPureSI(2), ref shellTwo);
+                    Exchanger.bundleOne.ShellDiameter = shellOne;
+                    Exchanger.bundleTwo.ShellDiameter = shellTwo;
+                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValues(1), ref shellOne);
+                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValues(2), ref shellTwo);
+                    if (shellOne > 0)
                     {
-                        Exchanger.bundleOne.shellDiameterStr = string.Format("{0:0.##} ", x) + this.app.GetArray("ShellDiameterInt", false).Uom;
+                        Exchanger.bundleOne.shellDiameterStr = string.Format("{0:0.##} ", shellOne) + this.app.GetArray("ShellDiameterInt", false).Uom;
                     }
-                    if (xx > 0)
+                    if (shellTwo > 0)
                     {
-                        Exchanger.bundleTwo.shellDiameterStr = string.Format("{0:0.##} ", xx) + this.app.GetArray("ShellDiameterInt", false).Uom;
+                        Exchanger.bundleTwo.shellDiameterStr = string.Format("{0:0.##} ", shellTwo) + this.app.GetArray("ShellDiameterInt", false).Uom;
                     }
 
 
-                    double odSI = 0;
-                    double odUS = 0;
-                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValuesPureSI(1), ref odSI);
-                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValuesPureSI(2), ref odUS);
-                    Exchanger.bundleOne.BundleDiameter = odSI;
-                    Exchanger.bundleTwo.BundleDiameter = odUS;
-                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValues(1), ref odSI);
-                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValues(2), ref odUS);
-                    if (odSI > 0)
+                    double odOne = 0;
+                    double odTwo = 0;
+                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValuesPureSI(1), ref odOne);
+                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValuesPureSI(2), ref odTwo);
+                    Exchanger.bundleOne.BundleDiameter = odOne;
+                    Exchanger.bundleTwo.BundleDiameter = odTwo;
+                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValues(1), ref odOne);
+                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValues(2), ref odTwo);
+                    if (odOne > 0)
                     {
-                        Exchanger.bundleOne.bundleDiameterStr = string.Format("{0:0.##} ", odSI) + this.app.GetArray("BundleOD", false).Uom;
+                        Exchanger.bundleOne.bundleDiameterStr = string.Format("{0:0.##} ", odOne) + this.app.GetArray("BundleOD", false).Uom;
                     }
-                    if (odUS > 0)
+                    if (odTwo > 0)
                     {
-                        Exchanger.bundleTwo.bundleDiameterStr = string.Format("{0:0.##} ", odUS) + this.app.GetArray("BundleOD", false).Uom;
+                        Exchanger.bundleTwo.bundleDiameterStr = string.Format("{0:0.##} ", odTwo) + this.app.GetArray("BundleOD", false).Uom;
                     }
 
                     double heightOne = 0;
@@ -232,22 +232,22 @@ namespace CoilWoundDiagrams
                 }
                 else if (Exchanger.NumberOfBundles == 1)
                 {
-                    double x = 0;
-                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValuesPureSI(1), ref x);
-                    Exchanger.bundleOne.ShellDiameter = x;
-                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValues(1), ref x);
-                    if (x > 0)
+                    double shellOne = 0;
+                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValuesPureSI(1), ref shellOne);
+                    Exchanger.bundleOne.ShellDiameter = shellOne;
+                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("ShellDiameterInt", false).get_szValues(1), ref shellOne);
+                    if (shellOne > 0)
                     {
-                        Exchanger.bundleOne.shellDiameterStr = string.Format("{0:0.##} ", x) + this.app.GetArray("ShellDiameterInt", false).Uom;
+                        Exchanger.bundleOne.shellDiameterStr = string.Format("{0:0.##} ", shellOne) + this.app.GetArray("ShellDiameterInt", false).Uom;
                     }
 
-                    double odSI = 0;
-                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValuesPureSI(1), ref odSI);
-                    Exchanger.bundleOne.BundleDiameter = odSI;
-                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValues(1), ref odSI);
-                    if (odSI > 0)
+                    double odOne = 0;
+                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValuesPureSI(1), ref odOne);
+                    Exchanger.bundleOne.BundleDiameter = odOne;
+                    CIntlSafeConversion.TryParseIntSafeDouble(this.app.GetArray("BundleOD", false).get_szValues(1), ref odOne);
+                    if (odOne > 0)
                     {
-                        Exchanger.bundleOne.bundleDiameterStr = string.Format("{0:0.##} ", odSI) + this.app.GetArray("BundleOD", false).Uom;
+                        Exchanger.bundleOne.bundleDiameterStr = string.Format("{0:0.##} ", odOne) + this.app.GetArray("BundleOD", false).Uom;
                     }
 
                     double heightOne = 0;
@@ -433,7 +433,7 @@ namespace CoilWoundDiagrams
 
         public void RefreshViewModel()
         {
-            mapp_DataChecked();
+            app_DataChecked();
         }
         public List<Stream> GetShellSideStreams()
         {
@@ -450,7 +450,7 @@ namespace CoilWoundDiagrams
             if (this.app != null)
             {
                 // unregister handlers
-                this.app.DataChecked -= new IATVApp.DataCheckedEventHandler(mapp_DataChecked);
+                this.app.DataChecked -= new IATVApp.DataCheckedEventHandler(app_DataChecked);
                 this.app.UnitUpdated -= new IATVApp.UnitUpdatedEventHandler(app_UnitUpdated);
                 // Clearing app makes a second Dispose call do nothing. Handlers can no longer fire
                 // afterwards.

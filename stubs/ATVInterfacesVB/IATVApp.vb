@@ -5,7 +5,7 @@
 Public Interface IATVApp
     Event DataChecked()
     Event RunFinished()
-    Event UnitUpdated(UnitString As Short)
+    Event UnitUpdated(unitCode As Short)
 
     Function GetScalar(name As String, Optional index As Integer = 0) As ATVScalar
     Function GetResultScalar(name As String, Optional index As Integer = 0) As ATVScalar

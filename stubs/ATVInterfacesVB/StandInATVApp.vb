@@ -12,7 +12,7 @@ Public Class StandInATVApp
 
     Public Event DataChecked() Implements IATVApp.DataChecked
     Public Event RunFinished() Implements IATVApp.RunFinished
-    Public Event UnitUpdated(UnitString As Short) Implements IATVApp.UnitUpdated
+    Public Event UnitUpdated(unitCode As Short) Implements IATVApp.UnitUpdated
 
     Public Sub SetScalar(name As String, value As String)
         scalars(name) = New ATVScalar(value)
