@@ -584,7 +584,7 @@ namespace CoilWoundDiagrams
 
                 double X1 = (canvasWidth - tempShellDiameter) / 2;
                 double X2 = tempShellDiameter + (canvasWidth - tempShellDiameter) / 2;
-                double Y1 = canvasheight + 0 + 0;
+                double Y1 = canvasheight;
                 double Y2 = canvasheight + canvasIntervals +canvasIntervals - 10;
                 // Placed a quarter of a row above the bottom of the last bundle row.
                 AddHorizontalBreakLine(BottomDimen, X1, canvasheight - 3 * bundMaxHeight / 4, (X2 - X1));
@@ -593,7 +593,7 @@ namespace CoilWoundDiagrams
                 X2 = tempBundlediameter + (canvasWidth - tempBundlediameter) / 2;
                 // Extension lines rise from the label line to the bottom of the last bundle
                 // rectangle, above its mandrel gap.
-                Y1 = canvasheight + 0 + 0 - tempMandrelHeight;
+                Y1 = canvasheight - tempMandrelHeight;
                 Y2 = canvasheight + canvasIntervals + 20;
                 AddBoldText(BottomDimen, tempBundleDiamStr, (X2 + X1) / 2, Y2 , DiagramTextRotate.Zero, 12);
                 AddHorizontalDimensionLine(BottomDimen, X1, Y2, (X2 - X1));
@@ -629,7 +629,7 @@ namespace CoilWoundDiagrams
                 double X2 = canvasWidth / 2 + 15;
                 // The heights are measured between the mandrel gaps, so the span equals the scaled
                 // bundle height.
-                double Y1 = 0 + zeroMandrelDelH.Height;
+                double Y1 = zeroMandrelDelH.Height;
                 double Y2 = bundMaxHeight - firstMandrelDelH.Height;
                 canvasheight = bundMaxHeight;
                 AddBoldText(BundleOneCanvas, bundleoneheightstring, X2, (Y1+ Y2)/2, DiagramTextRotate.Ninety, 12);
@@ -643,7 +643,7 @@ namespace CoilWoundDiagrams
 
                 double X1 = tempShellDiameter/2;
                 double X2 = canvasWidth / 2 + 15;
-                double Y1 = 0 + secondMandrelDelH.Height;
+                double Y1 = secondMandrelDelH.Height;
                 double Y2 = bundMaxHeight - thirdMandrelDelH.Height ;
                 AddBoldText(BundleTwoCanvas, bundletwoheightstring, X2, (Y1 + Y2) / 2, DiagramTextRotate.Ninety, 12);
                 AddVerticalDimensionLine(BundleTwoCanvas, X2, Y1, (Y2 - Y1));
@@ -656,7 +656,7 @@ namespace CoilWoundDiagrams
 
                 double X1 = tempShellDiameter / 2;
                 double X2 = canvasWidth / 2 + 15;
-                double Y1 = 0 + fourthMandrelDelH.Height;
+                double Y1 = fourthMandrelDelH.Height;
                 double Y2 = bundMaxHeight - lastMandrelDelH.Height ;
                 AddBoldText(BundleThreeCanvas, bundlethreeheightstring, X2, (Y1 + Y2) / 2, DiagramTextRotate.Ninety, 12);
                 AddVerticalDimensionLine(BundleThreeCanvas, X2, Y1, (Y2 - Y1));
@@ -821,7 +821,7 @@ namespace CoilWoundDiagrams
                 double temponeshelldiam, temptwoshelldiam, tempthreeshelldiam;
                 double temponebundlediam, temptwobundlediam, tempthreebundlediam;
                 double tempbundleoneheight, tempbundletwoheight, tempbundlethreeheight;
-                double tempmandrelonediam, tempmanreltwodiam, tempmantlrethreediam;
+                double tempmandrelonediam, tempmandreltwodiam, tempmandrelthreediam;
                 temponeshelldiam = this.Exchanger.bundleOne.ShellDiameter;
                 temptwoshelldiam = this.Exchanger.bundleTwo.ShellDiameter;
                 tempthreeshelldiam = this.Exchanger.bundleThree.ShellDiameter;
@@ -832,8 +832,8 @@ namespace CoilWoundDiagrams
                 tempbundletwoheight = this.Exchanger.bundleTwo.BundleHeight;
                 tempbundlethreeheight = this.Exchanger.bundleThree.BundleHeight;
                 tempmandrelonediam = this.Exchanger.bundleOne.MandrelDiameter;
-                tempmanreltwodiam = this.Exchanger.bundleTwo.MandrelDiameter;
-                tempmantlrethreediam = this.Exchanger.bundleThree.MandrelDiameter;
+                tempmandreltwodiam = this.Exchanger.bundleTwo.MandrelDiameter;
+                tempmandrelthreediam = this.Exchanger.bundleThree.MandrelDiameter;
                 //finding the largest among the three shells, because the largest shell height in constant
                 largest = temponeshelldiam > temptwoshelldiam ? temponeshelldiam : temptwoshelldiam;
                 if (tempthreeshelldiam > largest)
@@ -849,11 +849,11 @@ namespace CoilWoundDiagrams
                 bundleThreeDiameter = tempthreebundlediam / largest * bundMaxHeight;
                 //repeating the above for mandrel
                 mandrelOneDiameter = tempmandrelonediam / largest * bundMaxHeight;
-                mandrelTwoDiameter = tempmanreltwodiam / largest * bundMaxHeight;
+                mandrelTwoDiameter = tempmandreltwodiam / largest * bundMaxHeight;
                 // The second mandrel value is used twice, so the mandrel above and the mandrel
                 // below the middle bundle have the same width.
-                mandrelThreeDiameter = tempmanreltwodiam / largest * bundMaxHeight;
-                mandrelFourDiameter = tempmantlrethreediam / largest * bundMaxHeight;
+                mandrelThreeDiameter = tempmandreltwodiam / largest * bundMaxHeight;
+                mandrelFourDiameter = tempmandrelthreediam / largest * bundMaxHeight;
                 //repeating above for bundles heights
                 bundleOneHeight = tempbundleoneheight / largest * bundMaxHeight;
                 bundleTwoHeight = tempbundletwoheight / largest * bundMaxHeight;
@@ -874,7 +874,7 @@ namespace CoilWoundDiagrams
                 double temponeshelldiam, temptwoshelldiam;
                 double temponebundlediam, temptwobundlediam;
                 double tempbundleoneheight, tempbundletwoheight;
-                double tempmandrelonediam, tempmantreltwodiam;
+                double tempmandrelonediam, tempmandreltwodiam;
                 temponeshelldiam = this.Exchanger.bundleOne.ShellDiameter;
                 temptwoshelldiam = this.Exchanger.bundleTwo.ShellDiameter;
                 temponebundlediam = this.Exchanger.bundleOne.BundleDiameter;
@@ -882,7 +882,7 @@ namespace CoilWoundDiagrams
                 tempbundleoneheight = this.Exchanger.bundleOne.BundleHeight;
                 tempbundletwoheight = this.Exchanger.bundleTwo.BundleHeight;
                 tempmandrelonediam = this.Exchanger.bundleOne.MandrelDiameter;
-                tempmantreltwodiam = this.Exchanger.bundleTwo.MandrelDiameter;
+                tempmandreltwodiam = this.Exchanger.bundleTwo.MandrelDiameter;
 
                 //finding the largest among the two shells, because the largest shell height in constant
                 largest = temponeshelldiam > temptwoshelldiam ? temponeshelldiam : temptwoshelldiam;
@@ -896,8 +896,8 @@ namespace CoilWoundDiagrams
                 bundleTwoDiameter = temptwobundlediam / largest * bundMaxHeight;
                 //repeating the above for mandrel
                 mandrelOneDiameter = tempmandrelonediam / largest * bundMaxHeight;
-                mandrelTwoDiameter = tempmantreltwodiam / largest * bundMaxHeight;
-                mandrelThreeDiameter = tempmantreltwodiam / largest * bundMaxHeight;
+                mandrelTwoDiameter = tempmandreltwodiam / largest * bundMaxHeight;
+                mandrelThreeDiameter = tempmandreltwodiam / largest * bundMaxHeight;
                 //repeating above for bundles heights
                 bundleOneHeight = tempbundleoneheight / largest * bundMaxHeight;
                 bundleTwoHeight = tempbundletwoheight / largest * bundMaxHeight;
@@ -957,7 +957,7 @@ namespace CoilWoundDiagrams
             double largest = 0;
             if (numshell == 3)
             {
-                double temponeshelldiam = 0, temptwoshelldiam = 0, tempthreeshelldiam = 0; ;
+                double temponeshelldiam = 0, temptwoshelldiam = 0, tempthreeshelldiam = 0;
                 // The values are parsed in a culture-independent way, so a value that does not
                 // parse stays 0.
                 CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("ShellDiameterInt").get_szValues(1), ref temponeshelldiam);
@@ -995,10 +995,10 @@ namespace CoilWoundDiagrams
                 if ( tempbundlethreeheight > 0)
                     bundlethreeheightstring = String.Format("{0:0.##} ", tempbundlethreeheight) + app.GetArray("BundleHeightEst").Uom;
 
-                double tempmandrelonediam = 0, tempmantreltwodiam = 0, tempmantlrethreediam = 0; 
+                double tempmandrelonediam = 0, tempmandreltwodiam = 0, tempmandrelthreediam = 0; 
                 CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("MandrelOD").get_szValues(1), ref tempmandrelonediam);
-                CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("MandrelOD").get_szValues(2), ref tempmantreltwodiam);
-                CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("MandrelOD").get_szValues(3), ref tempmantlrethreediam);
+                CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("MandrelOD").get_szValues(2), ref tempmandreltwodiam);
+                CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("MandrelOD").get_szValues(3), ref tempmandrelthreediam);
                 //finding the largest among the three shells, because the largest shell height in constant
                 largest = temponeshelldiam > temptwoshelldiam ? temponeshelldiam : temptwoshelldiam;
                 if (tempthreeshelldiam > largest)
@@ -1012,9 +1012,9 @@ namespace CoilWoundDiagrams
                 bundleThreeDiameter = tempthreebundlediam / largest * bundMaxHeight;
                 //repeating the above for mandrel
                 mandrelOneDiameter = tempmandrelonediam / largest * bundMaxHeight;
-                mandrelTwoDiameter = tempmantreltwodiam / largest * bundMaxHeight;
-                mandrelThreeDiameter = tempmantreltwodiam / largest * bundMaxHeight;
-                mandrelFourDiameter = tempmantlrethreediam / largest * bundMaxHeight;
+                mandrelTwoDiameter = tempmandreltwodiam / largest * bundMaxHeight;
+                mandrelThreeDiameter = tempmandreltwodiam / largest * bundMaxHeight;
+                mandrelFourDiameter = tempmandrelthreediam / largest * bundMaxHeight;
                 //repeating above for bundles heights
                 bundleOneHeight = tempbundleoneheight / largest * bundMaxHeight;
                 bundleTwoHeight = tempbundletwoheight / largest * bundMaxHeight;
@@ -1029,7 +1029,7 @@ namespace CoilWoundDiagrams
             }
             else if (numshell == 2)
             {
-                double temponeshelldiam = 0, temptwoshelldiam = 0; ;
+                double temponeshelldiam = 0, temptwoshelldiam = 0;
                 CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("ShellDiameterInt").get_szValues(1), ref temponeshelldiam);
                 CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("ShellDiameterInt").get_szValues(2), ref temptwoshelldiam);
                 if (temponeshelldiam > 0)
@@ -1045,7 +1045,7 @@ namespace CoilWoundDiagrams
                 if (temptwobundlediam > 0)
                     bundletwodiamstring = String.Format("{0:0.##} ", temptwobundlediam) + app.GetArray("BundleOD").Uom;
 
-                double tempbundleoneheight = 0, tempbundletwoheight = 0; ;
+                double tempbundleoneheight = 0, tempbundletwoheight = 0;
                 CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("BundleHeightEst").get_szValues(1), ref tempbundleoneheight);
                 CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("BundleHeightEst").get_szValues(2), ref tempbundletwoheight);
                 if (tempbundleoneheight > 0)
@@ -1053,9 +1053,9 @@ namespace CoilWoundDiagrams
                 if (tempbundletwoheight > 0)
                     bundletwoheightstring = String.Format("{0:0.##} ", tempbundletwoheight) + app.GetArray("BundleHeightEst").Uom;
 
-                double tempmandrelonediam = 0, tempmantreltwodiam = 0; ;
+                double tempmandrelonediam = 0, tempmandreltwodiam = 0;
                 CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("MandrelOD").get_szValues(1), ref tempmandrelonediam);
-                CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("MandrelOD").get_szValues(2), ref tempmantreltwodiam);
+                CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("MandrelOD").get_szValues(2), ref tempmandreltwodiam);
                 largest = temponeshelldiam > temptwoshelldiam ? temponeshelldiam : temptwoshelldiam;
                 shellOneDiameter = temponeshelldiam / largest * bundMaxHeight;
                 shellTwoDiameter = temptwoshelldiam / largest * bundMaxHeight;
@@ -1064,8 +1064,8 @@ namespace CoilWoundDiagrams
                 bundleTwoDiameter = temptwobundlediam / largest * bundMaxHeight;
                 //repeating the above for mandrel
                 mandrelOneDiameter = tempmandrelonediam / largest * bundMaxHeight;
-                mandrelTwoDiameter = tempmantreltwodiam / largest * bundMaxHeight;
-                mandrelThreeDiameter = tempmantreltwodiam / largest * bundMaxHeight;
+                mandrelTwoDiameter = tempmandreltwodiam / largest * bundMaxHeight;
+                mandrelThreeDiameter = tempmandreltwodiam / largest * bundMaxHeight;
                 //repeating above for bundles heights
                 bundleOneHeight = tempbundleoneheight / largest * bundMaxHeight;
                 bundleTwoHeight = tempbundletwoheight / largest * bundMaxHeight;
@@ -1076,7 +1076,7 @@ namespace CoilWoundDiagrams
             }
             else if (numshell == 1)
             {
-                double temponeshelldiam = 0, temponebundlediam = 0, tempbundleoneheight = 0, tempmandrelonediam = 0; ;
+                double temponeshelldiam = 0, temponebundlediam = 0, tempbundleoneheight = 0, tempmandrelonediam = 0;
                 CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("ShellDiameterInt").get_szValues(1), ref temponeshelldiam);
                 CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("BundleOD").get_szValues(1), ref temponebundlediam);
                 CIntlSafeConversion.TryParseIntSafeDouble(app.GetArray("BundleHeightEst").get_szValues(1), ref tempbundleoneheight);
@@ -1337,7 +1337,7 @@ namespace CoilWoundDiagrams
             {
                 // The default value is an empty Exchanger, so the getter returns a value even
                 // before one is assigned.
-                return (Exchanger)(this.GetValue(MyExchangerProperty) as Exchanger);
+                return this.GetValue(MyExchangerProperty) as Exchanger;
             }
             set
             {
@@ -1352,7 +1352,7 @@ namespace CoilWoundDiagrams
             CoilWoundExchangerDiagramControl MyUserControl = (CoilWoundExchangerDiagramControl)d;
             // Keeps the plain Exchanger field in step with the property, because the drawing code
             // reads only the field.
-            MyUserControl.Exchanger = (Exchanger)e.NewValue as Exchanger;
+            MyUserControl.Exchanger = (Exchanger)e.NewValue;
             MyUserControl.RefreshUserControl();
         }
     }
