@@ -383,7 +383,7 @@ namespace CoilWoundDiagrams
             // set initial guess
             theta = Math.PI / 4;
 
-            double secret = .001; // a very small number used in the derivative
+            double step = .001; // a very small number used in the derivative
             int i; // counter
             // iterate the formula 
             // theta k+1 = theta k - f(theta k) / f'(theta k)
@@ -396,15 +396,15 @@ namespace CoilWoundDiagrams
                 // thickness.
                 yval = Math.Abs(y2 - y1);
                 xval = Math.Abs(x1 - x2 - this.thickness);
-                double width = Math.Abs(this.thickness);
+                double thick = Math.Abs(this.thickness);
 
-                // The derivative is taken by a forward difference with step secret (0.001), so f
+                // The derivative is taken by a forward difference with step (0.001), so f
                 // is called twice per step for the slope and once more for the update.
-                double fprime = ((f(theta + secret, yval, xval, width) - f(theta, yval, xval, width)) / secret);
+                double fprime = ((f(theta + step, yval, xval, thick) - f(theta, yval, xval, thick)) / step);
 
                 // If fprime reaches 0, this division yields infinity or NaN, and that value flows
                 // straight into the line coordinates.
-                theta = theta - (f(theta, yval, xval, width) / fprime);
+                theta = theta - (f(theta, yval, xval, thick) / fprime);
 
                 // stop if the value converges
                 if (Math.Abs(temp - theta) < .001)
